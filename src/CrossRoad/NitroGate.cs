@@ -2,10 +2,13 @@ using UnityEngine;
 
 namespace CrossRoad {
 	/// <summary>
-	/// Trigger handler is empty; entering the gate has no effect.
+	/// Hands a passing player car on to Vehicle.PassedNitroGate.
 	/// </summary>
 	public class NitroGate : MonoBehaviour {
         void OnTriggerEnter (Collider other) {
+            if (other.gameObject.layer == LayerMask.NameToLayer("Vehicle") && !other.isTrigger) {
+                other.transform.parent.GetComponent<Vehicle>().PassedNitroGate();
+            }
         }
     }
 }

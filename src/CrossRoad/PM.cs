@@ -79,7 +79,7 @@ namespace CrossRoad {
         }
 
         private void PluginManager_FailWhileWathchingVideoEvent() {
-            Debug.Log("PluginManager_VideoWatchingCancelledEvent"); 
+            Debug.Log("PluginManager_FailWhileWathchingVideoEvent"); 
         }
 
         private void PluginManager_VideoWatchedWithSuccessEvent(int obj) {

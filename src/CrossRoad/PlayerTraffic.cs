@@ -207,7 +207,7 @@ namespace CrossRoad {
             // Direction runs from lane start to lane end and is recomputed per spawn in case the
             // lane changed.
             direction = (lane.end.transform.position - lane.start.transform.position).normalized;
-            car.Spawn( this, lane.start.transform.position, direction, laneData.Speed, "Vehicle" );  //set starting position
+            car.Spawn( this, lane.start.transform.position, direction, laneData.Speed, "Vehicle", true );  //set starting position
 
             car.DestroyAfterDistance( 300f );   //destroy after some time
 
@@ -382,10 +382,9 @@ namespace CrossRoad {
                 blockRoads = false;
 
                 for (int i = 0; i < privilegedCars.Count; i++) {
-                    // Destroyed Unity objects compare equal to null; after RemoveAt the next item
-                    // shifts into slot i and is skipped this pass.
+                    // Destroyed Unity objects compare equal to null.
                     if (privilegedCars[ i ] == null) {      //destroyed
-                        privilegedCars.RemoveAt( i );
+                        privilegedCars.RemoveAt( i-- );
                         continue;
                     }
                     // Roads stay blocked while a car is within 50 units of the point or has not

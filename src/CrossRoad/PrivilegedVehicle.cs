@@ -67,14 +67,12 @@ namespace CrossRoad
                 // width is also seen.
                 hit2 = RaycastHelper.RayCast(transform.position + Vector3.right * 5, Vector3.forward, LayerMask.GetMask("VehicleEnemy"), 15f);
 
-                z = 0;
+                z = float.MaxValue;
                 
                 if (hit.transform != null || hit2.transform != null)
                 {
                     if (hit.transform != null)
                     {
-                        // When only hit2 hits, z stays 0 and Min below keeps 0, so the
-                        // nearer-ahead distance is taken against world z 0.
                         z = hit.point.z;
                     }
 

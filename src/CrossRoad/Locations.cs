@@ -1,0 +1,9 @@
+namespace CrossRoad
+{
+    public enum Locations
+    {
+        America,
+        Europe,
+        Asia
+    }
+}
