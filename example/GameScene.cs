@@ -130,12 +130,12 @@ namespace CrossRoadExample
             city.cityData = new CityData
             {
                 ScoreToPass = 15,
-                playerLanesData = new List<PlayerLaneData> { new PlayerLaneData { Speed = 0.3f, Interval = 0.5f } },
+                playerLanesData = new List<PlayerLaneData> { new PlayerLaneData { Speed = 0.3f, Interval = 0.9f } },
                 enemyLanesData = new List<LaneData>
                 {
-                    EnemyLaneData(0, new Vector2(4, 6), new Vector2(0.25f, 0.4f)),
-                    EnemyLaneData(1, new Vector2(4, 6), new Vector2(0.25f, 0.4f)),
-                    EnemyLaneData(2, new Vector2(10, 14), new Vector2(0.2f, 0.3f)),
+                    EnemyLaneData(0, new Vector2(5, 7), new Vector2(0.25f, 0.4f)),
+                    EnemyLaneData(1, new Vector2(5, 7), new Vector2(0.25f, 0.4f)),
+                    EnemyLaneData(2, new Vector2(12, 16), new Vector2(0.2f, 0.3f)),
                 },
             };
             return root;

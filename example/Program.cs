@@ -73,6 +73,7 @@ namespace CrossRoadExample
                 case "pause": Engine.ApplicationPause(true); break;
                 case "resume": Engine.ApplicationPause(false); break;
                 case "param": PluginManager.SetRemoteParameter(arg, words.Length > 2 ? words[2] : null); break;
+                case "noads": PluginManager.Fill = false; break;
                 default: throw new ArgumentException("unknown command: " + line);
             }
             Console.WriteLine("> " + line.Trim() + " | " + Status());
@@ -109,11 +110,11 @@ namespace CrossRoadExample
             {
                 panel += ", roads blocked";
             }
-            return string.Format("t {0:F1} | score {1} | level {2}>{3} fill {4:F2} | nitro {5}/10{6} | {7} | light {8} | cars {9} player, {10} enemy | water {11} | camera {12}",
+            return string.Format("t {0:F1} | score {1} | level {2}>{3} fill {4:F2} | nitro {5}/10{6} | {7} | light {8} | cars {9} player, {10} enemy | sign {11} | water {12} | camera {13}",
                 Time.timeSinceLevelLoad, LevelManager.Ins.scoreText.text, bar.lvl1.text, bar.lvl2.text, bar.fillBar.transform.localScale.x,
                 gauge.bars.Count(b => b.activeSelf), PlayerTraffic.NitroActivated ? " ON" : "", panel,
                 GameManager.Ins.CurrentCity != null && GameManager.Ins.CurrentCity.playerLanes[0].greenLight.activeSelf ? "green" : "red",
-                cars.Count(v => v.isPlayer), cars.Count(v => !v.isPlayer),
+                cars.Count(v => v.isPlayer), cars.Count(v => !v.isPlayer), GameManager.Ins.CurrentCity.GetComponentInChildren<LevelText>().level.text,
                 Object.FindObjectOfType<EnviromentManager>().waterMaterial.mainTexture?.name, Camera.main.transform.position);
         }
 
