@@ -78,8 +78,8 @@ namespace CrossRoadExample
             var spawn = lane.spawnCar = Add<LaneSpawnCars>(go);
             lane.city = city;
             lane.tram = spawn.tram = tram;
-            lane.start = spawn.start = Make("start", go.transform, new Vector3(-70 * direction, 0, 0)).transform;
-            lane.end = spawn.end = Make("end", go.transform, new Vector3(70 * direction, 0, 0)).transform;
+            lane.start = spawn.start = Make("start", go.transform, new Vector3(-150 * direction, 0, 0)).transform;
+            lane.end = spawn.end = Make("end", go.transform, new Vector3(150 * direction, 0, 0)).transform;
             return lane;
         }
 
