@@ -270,7 +270,7 @@ namespace CrossRoadExample
             gauge.glow = Make("glow", gauge.nitroContainer).transform;
             gauge.moreNitro = Make("more nitro", gauge.transform).transform;
             gauge.nitroFuel = Pool(3, i => Make("fuel " + (i + 1), gauge.transform));
-            gauge.nearMissesBanners = Pool(3, i => Make("near miss " + (i + 1), gauge.transform));
+            gauge.nearMissesBanners = Pool(3, i => Make("near miss " + (i + 1), gauge.transform, default, false));
             gauge.rage = Make("rage", gauge.transform).transform;
             gauge.mode = Make("mode", gauge.transform).transform;
             gauge.canvas = (RectTransform)canvas.transform;
