@@ -45,7 +45,12 @@ namespace CrossRoadExample
         {
             var parts = typeAndMethod.Split('.');
             var type = typeof(GameManager).Assembly.GetTypes().First(t => t.Name == parts[0]);
-            var target = Object.FindObjectsOfType<MonoBehaviour>().First(b => type.IsInstanceOfType(b) && b.enabled);
+            var target = Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(b => type.IsInstanceOfType(b) && b.enabled);
+            if (target == null)
+            {
+                Console.WriteLine("no active " + parts[0] + " to click");
+                return;
+            }
             Input.pointerHeld = false;
             Input.pointerOverUI = true;
             Engine.Frame(() => type.GetMethod(parts[1], BindingFlags.Public | BindingFlags.Instance, Type.EmptyTypes).Invoke(target, null));
