@@ -100,7 +100,7 @@ namespace CrossRoad.Tests
         public void CisternHit_PaysFiveNitro_FullGaugeStartsNitro_RunGoesOn()
         {
             var prefs = Path.GetTempFileName();
-            File.WriteAllText(prefs, "NitroCurrency\ti\t5\n");
+            File.WriteAllText(prefs, "NitroCurrency\t5\n");
             Start(prefs, seed: 14);
             Wait(1);
             var cistern = Cars(false).Single(v => v.tag == "Cistern");

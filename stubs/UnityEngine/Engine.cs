@@ -396,7 +396,6 @@ namespace UnityEngine
         public static float smoothDeltaTime => Engine.DeltaTime;
         public static float time => (float)Engine.time;
         public static float timeSinceLevelLoad => (float)(Engine.time - Engine.levelLoadTime);
-        public static int frameCount => Engine.frame;
     }
 
     public enum KeyCode
@@ -404,8 +403,6 @@ namespace UnityEngine
         None,
         Escape,
         DownArrow,
-        UpArrow,
-        Space,
     }
 
     /// <summary>Answers what the host set for the frame.</summary>
@@ -494,7 +491,7 @@ namespace UnityEngine
     /// <summary>In memory; where the host names a file, read from it and written to it on each change.</summary>
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        static readonly Dictionary<string, int> values = new Dictionary<string, int>();
         static string file;
 
         public static void UseFile(string path)
@@ -505,34 +502,28 @@ namespace UnityEngine
             {
                 return;
             }
-            foreach (var parts in File.ReadAllLines(path).Select(l => l.Split('\t', 3)).Where(p => p.Length == 3))
+            foreach (var parts in File.ReadAllLines(path).Select(l => l.Split('\t')).Where(p => p.Length == 2))
             {
-                values[parts[0]] = parts[1] == "i" ? int.Parse(parts[2], CultureInfo.InvariantCulture)
-                    : parts[1] == "f" ? float.Parse(parts[2], CultureInfo.InvariantCulture) : (object)parts[2];
+                values[parts[0]] = int.Parse(parts[1], CultureInfo.InvariantCulture);
             }
-        }
-
-        static void Set(string key, object value)
-        {
-            values[key] = value;
-            Save();
         }
 
         static void Save()
         {
             if (file != null)
             {
-                File.WriteAllLines(file, values.Select(p =>
-                    p.Key + "\t" + (p.Value is int ? "i" : p.Value is float ? "f" : "s") + "\t" + Convert.ToString(p.Value, CultureInfo.InvariantCulture)));
+                File.WriteAllLines(file, values.Select(p => p.Key + "\t" + p.Value.ToString(CultureInfo.InvariantCulture)));
             }
         }
 
-        public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) => values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
-        public static void SetString(string key, string value) => Set(key, value);
+        public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) ? v : defaultValue;
+
+        public static void SetInt(string key, int value)
+        {
+            values[key] = value;
+            Save();
+        }
+
         public static bool HasKey(string key) => values.ContainsKey(key);
 
         public static void DeleteAll()

@@ -37,9 +37,9 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying;
-
-        public void Play() => isPlaying = true;
+        public void Play()
+        {
+        }
     }
 }
 
