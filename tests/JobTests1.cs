@@ -228,7 +228,8 @@ namespace CrossRoad.Tests
             Assert.Contains(Printed, l => l.StartsWith("sound: explosion"));
             Assert.Contains(Printed, l => l.StartsWith("sound: collision"));
             Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "explosion(Clone)");
-            Assert.Contains(Object.FindObjectsOfType<Vehicle>(), v => v.isPlayer && v.isDamaged);
+            Assert.Contains(Object.FindObjectsOfType<Vehicle>(), v => v.isPlayer && v.isDamaged
+                && !v.GetComponent<VehicleView>().normalModel.GetComponentInChildren<BoxCollider>(true).enabled);
             WaitUntil(() => Over.gameObject.activeSelf, 2);
             Assert.False(GamePanel.Instance.gameObject.activeSelf);
             Assert.Contains("PluginManager.ShowCachedAdWithVariant GAME", Printed);

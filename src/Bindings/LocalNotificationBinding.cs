@@ -6,6 +6,7 @@ namespace Bindings {
 
         void OnDestroy() {
             Utils.ApplicationPauseHelper.ApplicationPausedEvent -= ApplicationPaused;
+            GameManager.OnLevelPassed -= new System.Action<int>(GameManager_OnCityChanged);
         }
 
         /// <summary>

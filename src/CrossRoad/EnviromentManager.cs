@@ -44,8 +44,12 @@ namespace CrossRoad
         private void GameManager_OnLocationsChanged(Locations location)
         {
             currentLocation = location;
-            // Find returns null when the location has no entry, and .texture then throws.
-            waterMaterial.mainTexture = waterTextures.Find(x => x.location == currentLocation).texture;
+            // Find returns null when the location has no entry, and .texture then throws. While nitro
+            // is on the nitro water stays; turning nitro off restores the location's.
+            if (!lightNitro.activeSelf)
+            {
+                waterMaterial.mainTexture = waterTextures.Find(x => x.location == currentLocation).texture;
+            }
         }
 
         private void PlayerTraffic_OnNitroStateChanged(bool nitroOn)

@@ -50,6 +50,7 @@ namespace CrossRoad
         {
             showed = true;
             video = false;
+            CancelInvoke("HideDelay");
             gameObject.SetActive(true);
             levelText.gameObject.SetActive(true);
             

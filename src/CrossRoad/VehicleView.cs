@@ -102,7 +102,7 @@ namespace CrossRoad
             }
 
             // Turns off the model's collider so the wreck is not hit again.
-            normalModel.GetComponentInChildren<BoxCollider>().enabled = false;
+            normalModel.GetComponentInChildren<BoxCollider>(true).enabled = false;
             Destroy(GetComponent<Rigidbody>());
 
             // A new iterator is passed, so this stop call matches no running coroutine.

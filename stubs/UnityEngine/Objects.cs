@@ -114,7 +114,7 @@ namespace UnityEngine
         public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
 
         public T GetComponentInChildren<T>(bool includeInactive = false) =>
-            GetComponent<T>() is T own && own != null ? own : GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+            GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -123,9 +123,11 @@ namespace UnityEngine
             return found.ToArray();
         }
 
+        // Inactive objects are skipped from the searched one down, so a prefab under the host's
+        // inactive holder is searched as a prefab asset is.
         static void Collect<T>(GameObject go, bool includeInactive, List<T> found)
         {
-            if (!includeInactive && !go.activeInHierarchy)
+            if (!includeInactive && !go.activeSelf)
             {
                 return;
             }
@@ -293,6 +295,7 @@ namespace UnityEngine
         }
 
         public void Invoke(string methodName, float time) => invokes.Add((methodName, Engine.time + time));
+        public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
     }
 
     public class YieldInstruction
