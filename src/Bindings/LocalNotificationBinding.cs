@@ -6,7 +6,7 @@ namespace Bindings {
 
         void OnDestroy() {
             Utils.ApplicationPauseHelper.ApplicationPausedEvent -= ApplicationPaused;
-            GameManager.OnLevelPassed -= new System.Action<int>(GameManager_OnCityChanged);
+            GameManager.OnLevelPassed -= GameManager_OnLevelPassed;
         }
 
         /// <summary>
@@ -14,8 +14,8 @@ namespace Bindings {
         /// </summary>
         void Start() {
             ClearNotifications();
-            GameManager.OnLevelPassed -= new System.Action<int>(GameManager_OnCityChanged);
-            GameManager.OnLevelPassed += new System.Action<int>(GameManager_OnCityChanged);
+            GameManager.OnLevelPassed -= GameManager_OnLevelPassed;
+            GameManager.OnLevelPassed += GameManager_OnLevelPassed;
             Utils.ApplicationPauseHelper.ApplicationPausedEvent += ApplicationPaused;
         }
 
@@ -23,9 +23,9 @@ namespace Bindings {
         /// <summary>
         /// Detaches itself, so push registration runs on the first level passed only.
         /// </summary>
-        void GameManager_OnCityChanged( int level ) {
+        void GameManager_OnLevelPassed( int level ) {
             Debug.LogError("OnLevelPassed");
-            GameManager.OnLevelPassed -= new System.Action<int>(GameManager_OnCityChanged);
+            GameManager.OnLevelPassed -= GameManager_OnLevelPassed;
             PluginManager.RegisterPush();
         }
 

@@ -85,8 +85,8 @@ namespace CrossRoad {
         /// scene change.
         /// </summary>
         void OnDestroy() {
-            GameManager.OnNextChunkImmediately -= new System.Action<int>( GameManager_OnNextLevel );
-            GameManager.OnNextLevelTransition -= new Action<int>( GameManager_OnNextLevelTransition );
+            GameManager.OnNextChunkImmediately -= GameManager_OnNextChunkImmediately;
+            GameManager.OnNextLevelTransition -= GameManager_OnNextLevelTransition;
         }
 
         void Awake() {
@@ -100,11 +100,11 @@ namespace CrossRoad {
             // clamp it.
             NitroCurrency = NitroCurrency;
 
-            GameManager.OnNextChunkImmediately += new System.Action<int>( GameManager_OnNextLevel );
-            GameManager.OnNextLevelTransition += new Action<int>( GameManager_OnNextLevelTransition );
+            GameManager.OnNextChunkImmediately += GameManager_OnNextChunkImmediately;
+            GameManager.OnNextLevelTransition += GameManager_OnNextLevelTransition;
         }
 
-        private void GameManager_OnNextLevel( int level ) {
+        private void GameManager_OnNextChunkImmediately( int level ) {
         }
 
         /// <summary>

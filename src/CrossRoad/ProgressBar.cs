@@ -22,15 +22,15 @@ namespace CrossRoad {
 
         private void OnDestroy()
         {
-            GameManager.OnNextLevelTransition -= GameManager_OnNextLevel;
+            GameManager.OnNextLevelTransition -= GameManager_OnNextLevelTransition;
         }
 
         private void Awake()
         {
-            GameManager.OnNextLevelTransition += GameManager_OnNextLevel;
+            GameManager.OnNextLevelTransition += GameManager_OnNextLevelTransition;
         }
 
-        private void GameManager_OnNextLevel(int lvl)
+        private void GameManager_OnNextLevelTransition(int lvl)
         {
             // The event passes a zero-based level; level 0 shows "1" and "2".
             lvl1.text = lvl + 1 + string.Empty;
