@@ -101,7 +101,7 @@ namespace CrossRoad {
         /// never goes past 1.
         /// </summary>
         public float LevelProgress() {
-            return Mathf.Clamp01((float) ChunkCarPassed / (float) ChunkCarPassedTarget(Level));
+            return Mathf.Clamp01((float) ChunkCarPassed / ChunkCarPassedTarget(Level));
         }
         /// <summary>
         /// An inspector startingLevel above 0 overrides the saved chunk; the self-assignment then

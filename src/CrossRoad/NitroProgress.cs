@@ -141,8 +141,6 @@ namespace CrossRoad {
 
         public void SetNitro(float nitro)
         {
-            nitroTarget = nitro;
-
             nitroTarget = Mathf.Clamp01(nitro);
 
         }
