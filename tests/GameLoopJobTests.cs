@@ -10,7 +10,7 @@ using Object = UnityEngine.Object;
 namespace CrossRoad.Tests
 {
     /// <summary>Jobs 1-10 of DESIGN.md, one test each, played as the example plays the scene.</summary>
-    public class JobTests1 : GameTest
+    public class GameLoopJobTests : GameTest
     {
         static GameOverPanel Over => (GameOverPanel)UI.Instance.gameoverPanel;
         static ProgressBar Bar => GamePanel.Instance.progressBar;
@@ -65,7 +65,7 @@ namespace CrossRoad.Tests
             var best = LevelManager.Ins.BestScore;
             Assert.True(best > 0 && Over.newbest.gameObject.activeSelf);
 
-            using (var next = new JobTests1()) // the next launch: static state reset, output captured anew
+            using (var next = new GameLoopJobTests()) // the next launch: static state reset, output captured anew
             {
                 Start(prefs);
                 Assert.Equal(4, GameManager.Ins.CurrentCity.level);

@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 
 namespace CrossRoad.Tests
 {
-    public class JobTests2 : GameTest
+    public class NitroPoliceAndServicesJobTests : GameTest
     {
         static NitroProgress Gauge => Object.FindObjectOfType<NitroProgress>();
 
