@@ -32,7 +32,7 @@ namespace Quality
 
         [SerializeField]
         private int DebugMemSize = -1;
-        private const string QualityDataNamePostfix = "QualityDataName";
+        private const string QualityDataNamePrefix = "QualityDataName";
 
         /// <summary>
         /// The key includes the device name, so a saved choice is tied to that device.
@@ -41,7 +41,7 @@ namespace Quality
         {
             get
             {
-                return string.Format("{0}_{1}", QualityDataNamePostfix, SystemInfo.deviceName);
+                return string.Format("{0}_{1}", QualityDataNamePrefix, SystemInfo.deviceName);
             }
         }
 
