@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 
 namespace CrossRoad.Tests
 {
-    /// <summary>Jobs 1-10 of DESIGN.md, one test each, played as the example plays the scene.</summary>
+    /// <summary>One test a job, played as the example plays the scene.</summary>
     public class GameLoopJobTests : GameTest
     {
         static GameOverPanel Over => (GameOverPanel)UI.Instance.gameoverPanel;
